@@ -168,7 +168,7 @@ public class Monitor : MonoBehaviour
 	
 	public bool isVideoPreviewNotSelected()
 	{
-		return videoPreview.mode != VideoPreview.Modes.Selected;
+		return videoPreview.mode != VideoPreview.VideoPreviewModes.Selected;
 	}
 	
 	public void ResetAudioActivityTimer()

@@ -61,6 +61,15 @@ public class NetSync : MonoBehaviour {
         byte[] bytesOfSamples = Serialize(samples);
         netView.RPC("ReceiveAudio", RPCMode.Others, bytesOfSamples);
     }
+    /// <summary>
+    /// Writes the samples into the playback ring at the play head. AudioManager counts only Opus
+    /// frames, so they are heard while its playback runs.
+    /// </summary>
+    [RPC]
+    public void ReceiveAudio(byte[] ba){
+        AudioSource output = monitor.transform.Find("AudioManager").GetComponent<AudioSource>();
+        output.clip.SetData(Deserialize<float[]>(ba), output.timeSamples);
+    }
     [RPC]
     public void ReceiveAudioOpus(byte[] ba){
         monitor.AddOpusBytesToAudioBuffer(ba);

@@ -173,10 +173,14 @@ public class VideoManager : MonoBehaviour {
     }
     private void EncodeJPEGNative(){
         webCamTexture.GetPixels32(videoData);
-        encodingTaskCompleted = true;
+        Color32ToByteArray(webCamTexture.width, webCamTexture.height);
+        Texture2D frame = new Texture2D((int)dimension.x, (int)dimension.y, TextureFormat.RGB24, false);
+        frame.LoadRawTextureData(pixelResult);
+        jpegBytes = frame.EncodeToJPG();
+        Destroy(frame);
     }
     private void Color32ToByteArray(int w, int h){
-        if(dimension.x > WEB_CAM_MAX_WIDTH){
+        if(w > WEB_CAM_MAX_WIDTH){
             Color32ToByteArrayReduced(w, h);
         }else{
             Color32ToByteArrayNormal(w, h);

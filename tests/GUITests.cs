@@ -49,7 +49,9 @@ public class GUITests {
 	[Fact]
 	public void LeverIsDraggedToAStep() {
 		Harness.Start("Server");
-		Harness.Tap("/Dim");
+		// The trial dialog's dim, beside the dialog, closes it.
+		Harness.Tap(new Vector2(4, 160));
+		Assert.Null(Harness.Find("/Dim"));
 		Vector2 center = Harness.Center(Harness.Find("SensitivityBackground ["));
 		Vector2 knob = Harness.Center(Harness.Find("Knob(Clone)/Mesh"));
 		// The knob starts at step 1 of 16, so the lever is 16/7 of that distance wide; three

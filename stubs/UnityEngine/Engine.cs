@@ -266,6 +266,11 @@ namespace UnityEngine {
 				for(int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
 				return copy;
 			}
+			if(value is System.Collections.IList l && value.GetType().IsGenericType) {
+				System.Collections.IList copy = (System.Collections.IList)Activator.CreateInstance(value.GetType());
+				foreach(object e in l) copy.Add(Remap(e, map));
+				return copy;
+			}
 			return value;
 		}
 

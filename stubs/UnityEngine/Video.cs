@@ -12,7 +12,7 @@ namespace UnityEngine {
 	}
 
 	/// <summary>One camera showing the picture in the file named by MONITOR_CAMERA_IMAGE (absent: plain grey
-	/// 320x240); while playing, a new frame is due every 1/requestedFPS seconds of Time.time.</summary>
+	/// 320x240) at the picture's own size; while playing, a new frame is due every 1/requestedFPS s of Time.time.</summary>
 	public partial class WebCamTexture : Texture {
 		private Color32[] picture;
 		private float fps;

@@ -1,9 +1,7 @@
 // Audio tests: a server's tone played by its client, the client's playback threshold and underrun, voice activation on the server.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -33,37 +31,18 @@ public class AudioTests {
 		}
 	}
 
-	/// <summary>Steps this unit on the wall clock until the condition holds or the time is up.</summary>
-	private static bool Until(Func<bool> condition, double seconds) {
-		Stopwatch watch = Stopwatch.StartNew();
-		double last = 0;
-		while(watch.Elapsed.TotalSeconds < seconds) {
-			if(condition()) return true;
-			Thread.Sleep(15);
-			double now = watch.Elapsed.TotalSeconds;
-			Engine.Step((float)(now - last));
-			last = now;
-		}
-		return false;
-	}
-
 	/// <summary>A server Player hears a 440 Hz tone; this unit, its client, plays it at 440 Hz.</summary>
 	[Fact]
 	public void ClientPlaysTheServersToneAtItsPitch() {
-		string dir = Harness.NewFolder(), speakerWav = Path.Combine(dir, "speaker.wav"), microphoneWav = Path.Combine(dir, "microphone.wav");
+		string dir = Harness.PortsFolder(26200), speakerWav = Path.Combine(dir, "speaker.wav"), microphoneWav = Path.Combine(dir, "microphone.wav");
 		WriteWav(microphoneWav, 44100, i => (short)(16000 * Math.Sin(2 * Math.PI * 440 * i / 44100)));
-		File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "ServerPort\ti26200\nBroadcastPort\ti26201\n");
 		Environment.SetEnvironmentVariable("MONITOR_SPEAKER_WAV", speakerWav);
 		try {
 			using(PlayerProcess server = Harness.StartPlayer("Server", dir, "MONITOR_MICROPHONE_WAV=" + microphoneWav)) {
-				Harness.Start("Menu");
-				PlayerPrefs.SetInt("ServerPort", 26200);
-				PlayerPrefs.SetInt("BroadcastPort", 26201);
-				Application.LoadLevel("Client");
-				Harness.Run(0.2f);
+				Harness.StartUnit("Client", 26200);
 				AudioSource speaker = Harness.Get<AudioSource>("/Monitor/AudioManager");
-				Assert.True(Until(() => speaker.isPlaying, 20), "nothing played");
-				Until(() => false, 2);
+				Assert.True(Harness.Until(() => speaker.isPlaying, 20), "nothing played");
+				Harness.Until(() => false, 2);
 				Assert.True(speaker.isPlaying);
 			}
 		} finally {

@@ -71,6 +71,36 @@ static class Harness {
 		return GameObject.Find(path).GetComponent<T>();
 	}
 
+	/// <summary>This process as a unit of the scene, on its own ports (server port, broadcast port one above).</summary>
+	public static void StartUnit(string scene, int serverPort) {
+		Start("Menu");
+		PlayerPrefs.SetInt("ServerPort", serverPort);
+		PlayerPrefs.SetInt("BroadcastPort", serverPort + 1);
+		Application.LoadLevel(scene);
+		Run(0.2f);
+	}
+
+	/// <summary>A new PlayerPrefs folder for a Player process on its own ports, as StartUnit sets them.</summary>
+	public static string PortsFolder(int serverPort) {
+		string dir = NewFolder();
+		File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "ServerPort\ti" + serverPort + "\nBroadcastPort\ti" + (serverPort + 1) + "\n");
+		return dir;
+	}
+
+	/// <summary>Steps this unit on the wall clock until the condition holds or the time is up.</summary>
+	public static bool Until(Func<bool> condition, double seconds = 20) {
+		Stopwatch watch = Stopwatch.StartNew();
+		double last = 0;
+		while(watch.Elapsed.TotalSeconds < seconds) {
+			if(condition()) return true;
+			Thread.Sleep(15);
+			double now = watch.Elapsed.TotalSeconds;
+			Engine.Step((float)(now - last));
+			last = now;
+		}
+		return false;
+	}
+
 	/// <summary>A Player process (one unit) with its own PlayerPrefs folder; env entries are "NAME=value".</summary>
 	public static PlayerProcess StartPlayer(string scene, string prefs, params string[] env) {
 		return new PlayerProcess(scene, prefs, env);

@@ -1,8 +1,4 @@
 // Monitor jobs: help, home and preferences buttons; pinch zoom of the preview; the client's activate button.
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -60,33 +56,17 @@ public class MonitorTests {
 		Assert.Null(Harness.Find("/Dim"));
 	}
 
-	/// <summary>Steps this unit on the wall clock until the condition holds, at most 20 s.</summary>
-	private static bool Until(Func<bool> condition) {
-		Stopwatch watch = Stopwatch.StartNew();
-		while(watch.ElapsedMilliseconds < 20000) {
-			if(condition()) return true;
-			Engine.Step(0.02f);
-			Thread.Sleep(20);
-		}
-		return false;
-	}
-
 	/// <summary>A server Player with a silent microphone; this unit is its client.</summary>
 	[Fact]
 	public void ActivateOnTheClientContinuesVideoOnTheServer() {
-		string dir = Harness.NewFolder();
-		File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), "ServerPort\ti26400\nBroadcastPort\ti26401\n");
-		using(PlayerProcess server = Harness.StartPlayer("Server", dir)) {
-			Harness.Start("Menu");
-			PlayerPrefs.SetInt("ServerPort", 26400);
-			PlayerPrefs.SetInt("BroadcastPort", 26401);
-			Application.LoadLevel("Client");
-			Assert.True(Until(() => Net.connectedClients == 1 && Harness.Find("/Dim") == null), "no connection");
+		using(PlayerProcess server = Harness.StartPlayer("Server", Harness.PortsFolder(26400))) {
+			Harness.StartUnit("Client", 26400);
+			Assert.True(Harness.Until(() => Net.connectedClients == 1 && Harness.Find("/Dim") == null), "no connection");
 			Harness.Tap(ACTIVATE_BUTTON);
 			Assert.Null(Harness.Find(ACTIVATE_BUTTON));
 			Assert.True(server.WaitFor("Video CONTINUED on server", 5000), "not continued on the server");
 			// quiet past the 5 s transmit time, the server pauses and the button is back
-			Assert.True(Until(() => Harness.Find(ACTIVATE_BUTTON) != null), "no pause");
+			Assert.True(Harness.Until(() => Harness.Find(ACTIVATE_BUTTON) != null), "no pause");
 		}
 	}
 }

@@ -61,7 +61,7 @@ public class MonitorTests {
 	public void ActivateOnTheClientContinuesVideoOnTheServer() {
 		using(PlayerProcess server = Harness.StartPlayer("Server", Harness.PortsFolder(26400))) {
 			Harness.StartUnit("Client", 26400);
-			Assert.True(Harness.Until(() => Net.connectedClients == 1 && Harness.Find("/Dim") == null), "no connection");
+			Assert.True(Harness.Until(() => Net.connectedClients == 1 && Harness.Get<Net>("/Net").netSync != null && Harness.Find("/Dim") == null), "no connection");
 			Harness.Tap(ACTIVATE_BUTTON);
 			Assert.Null(Harness.Find(ACTIVATE_BUTTON));
 			Assert.True(server.WaitFor("Video CONTINUED on server", 5000), "not continued on the server");

@@ -31,7 +31,7 @@ public class NetworkTests {
 	public void ClientFindsServerSyncsKnobBothWaysAndReconnectsAfterDrop() {
 		using(PlayerProcess server = StartServer()) {
 			Harness.StartUnit("Client", SERVER_PORT);
-			Assert.True(Harness.Until(() => Net.connectedClients == 1 && ConnectionLamp() == Lamp.State.Green), "no connection");
+			Assert.True(Harness.Until(() => Net.connectedClients == 1 && Harness.Get<Net>("/Net").netSync != null && ConnectionLamp() == Lamp.State.Green), "no connection");
 
 			// client -> server: this unit's knob to the right end reaches the server's preferences
 			Vector2 knob = Harness.Center(Harness.Find(KNOB));

@@ -18,9 +18,7 @@ namespace UnityEngine {
 		private static readonly List<Touch> current = new List<Touch>();
 		private static readonly List<KeyValuePair<int, Touch>> queued = new List<KeyValuePair<int, Touch>>();
 
-		public static int touchCount => current.Count;
 		public static Touch[] touches => current.ToArray();
-		public static Touch GetTouch(int index) => current[index];
 
 		/// <summary>Queues a touch event; each frame applies at most one queued event per finger.</summary>
 		public static void Feed(int fingerId, TouchPhase phase, Vector2 pixelPosition) {
@@ -121,15 +119,7 @@ namespace UnityEngine {
 
 		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
-		public static float GetFloat(string key) => GetFloat(key, 0);
-		public static float GetFloat(string key, float defaultValue) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture); }
-		public static string GetString(string key) => GetString(key, "");
-		public static string GetString(string key, string defaultValue) => Get(key, 's') ?? defaultValue;
 		public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
-		public static void SetString(string key, string value) { Set(key, 's', value); }
-		public static bool HasKey(string key) => Values.ContainsKey(key);
-		public static void DeleteKey(string key) { if(Values.Remove(key)) Save(); }
 
 		public static void Save() {
 			List<string> lines = new List<string>();

@@ -46,11 +46,6 @@ namespace UnityEngine {
 			}
 			return found.ToArray();
 		}
-
-		public static Object FindObjectOfType(Type type) {
-			Object[] all = FindObjectsOfType(type);
-			return all.Length > 0 ? all[0] : null;
-		}
 	}
 
 	public partial class GameObject : Object {
@@ -81,7 +76,6 @@ namespace UnityEngine {
 		/// <summary>Part of the scene (not of a prefab) and not destroyed.</summary>
 		internal bool InScene => !destroyed && !trans.root.gameObject.prefabRoot;
 
-		public bool activeSelf => activeFlag;
 		public bool activeInHierarchy => activeFlag && (trans.parent == null || trans.parent.gameObject.activeInHierarchy);
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
@@ -227,8 +221,6 @@ namespace UnityEngine {
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddTimer(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Engine.timers.RemoveAll(t => t.target == this); }
 		public void CancelInvoke(string methodName) { Engine.timers.RemoveAll(t => t.target == this && t.method == methodName); }
-		public bool IsInvoking(string methodName) => Engine.timers.Exists(t => t.target == this && t.method == methodName);
-		public bool IsInvoking() => Engine.timers.Exists(t => t.target == this);
 	}
 
 	public partial class ScriptableObject : Object {

@@ -271,7 +271,6 @@ namespace UnityEngine {
 			return true;
 		}
 
-		public bool IsPlaying(string name) => playing == name;
 
 		/// <summary>Sends the end message of a clip whose time is over.</summary>
 		internal void Tick() {

@@ -49,8 +49,6 @@ namespace UnityEngine {
 		private static float Div(float a, float b) => b == 0 ? a : a / b;
 
 		public Transform root => parentTransform == null ? this : parentTransform.root;
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
 		/// <summary>Child by name or relative path "A/B", inactive ones included.</summary>

@@ -8,7 +8,6 @@ namespace UnityEngine {
 	public struct WebCamDevice {
 		internal string deviceName;
 		public string name { get { return deviceName; } }
-		public bool isFrontFacing { get { return false; } }
 	}
 
 	/// <summary>One camera showing the picture in the file named by MONITOR_CAMERA_IMAGE (absent: plain grey

@@ -53,7 +53,6 @@ public class Game : MonoBehaviour {
 	private MyGUI gui;
 	private int menuContainer;
 	private int dialogContainer;
-	private bool isLoadingUp;
 	private bool isNetWaiting;
 	private bool isCreditsUp;
 
@@ -71,7 +70,10 @@ public class Game : MonoBehaviour {
 	/// Called by the Seed of each scene after the scene's other Awakes.
 	/// </summary>
 	public void Initialize(Mode m) {
-		isLoadingUp = GameObject.Find("/Dialog(Clone)") != null;
+		GameObject loading = GameObject.Find("/Dialog(Clone)");
+		if(loading != null) {
+			loading.GetComponent<Dialog>().Remove();
+		}
 		state.gameMode = m;
 		switch(m) {
 			case Mode.Menu:
@@ -96,14 +98,6 @@ public class Game : MonoBehaviour {
 	}
 
 	void Update() {
-		// After Dialog.Start, so the dialog's fall-down does not follow its move-up.
-		if(isLoadingUp) {
-			isLoadingUp = false;
-			GameObject dialog = GameObject.Find("/Dialog(Clone)");
-			if(dialog != null) {
-				dialog.GetComponent<Dialog>().Remove();
-			}
-		}
 		if(isCreditsUp && state.gameMode != Mode.Dialog) {
 			isCreditsUp = false;
 			gameInput.ResetZLevel();

@@ -51,14 +51,10 @@ namespace UnityEngine {
 				Debug.LogException(e);
 			}
 			Input.Apply();
-			for(int i = 0; i < behaviours.Count; i++) {
-				MonoBehaviour mb = behaviours[i];
-				if(!mb.started && mb.awoken && Live(mb)) {
-					mb.started = true;
-					Call(mb, "Start");
-				}
-			}
+			StartNew();
 			foreach(MonoBehaviour mb in behaviours.ToArray()) if(mb.started && Live(mb)) Call(mb, "Update");
+			// as Unity, behaviours added during Update start in the same frame
+			StartNew();
 			foreach(MonoBehaviour mb in behaviours.ToArray()) if(mb.started && Live(mb)) Call(mb, "LateUpdate");
 			foreach(Timer t in timers.ToArray()) {
 				if(t.due > Time.time || !timers.Contains(t)) continue;
@@ -81,6 +77,16 @@ namespace UnityEngine {
 				DestroyNow(o);
 			}
 			if(pendingLevel != null) LoadLevelNow();
+		}
+
+		private static void StartNew() {
+			for(int i = 0; i < behaviours.Count; i++) {
+				MonoBehaviour mb = behaviours[i];
+				if(!mb.started && mb.awoken && Live(mb)) {
+					mb.started = true;
+					Call(mb, "Start");
+				}
+			}
 		}
 
 		/// <summary>For tests: destroys everything, clears the clock, input and level, raises reset.</summary>

@@ -103,9 +103,7 @@ namespace UnityEngine {
 		public bool enabled = true;
 		private Material shared;
 
-		public Material sharedMaterial { get { return shared; } set { shared = value; } }
-
-		/// <summary>This renderer's own instance, copied from sharedMaterial on first access.</summary>
+		/// <summary>This renderer's own instance, copied from the shared one on first access.</summary>
 		public Material material {
 			get {
 				if(shared == null || shared.owner != this) {

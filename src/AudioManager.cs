@@ -237,8 +237,13 @@ public class AudioManager : MonoBehaviour {
 
 
 
+        // An encoder from an earlier start is freed before it is replaced; the last one is freed
+        // together with its handle in OnDisable.
+        if(opusEncoderHandle.IsAllocated) {
+            DestroyOpusEncoder(opusEncoder);
+            opusEncoderHandle.Free();
+        }
         opusEncoder = CreateOpusEncoder();
-        // Freed together with the encoder in OnDisable.
         opusEncoderHandle = GCHandle.Alloc(opusEncoder);
 
         Debug.Log("Server: Audio Recording started");
@@ -268,6 +273,10 @@ public class AudioManager : MonoBehaviour {
         sampleFrame = new float[OPUS_FRAME_SIZE];
         outputSamples = new float[1024];
 
+        if(opusDecoderHandle.IsAllocated) {
+            DestroyOpusDecoder(opusDecoder);
+            opusDecoderHandle.Free();
+        }
         opusDecoder = CreateOpusDecoder();
         opusDecoderHandle = GCHandle.Alloc(opusDecoder);
     }
@@ -487,12 +496,12 @@ public class AudioManager : MonoBehaviour {
 
     private void OnDisable()
     {  
-        // Frees only the native object that belongs to the current mode.
+        // Frees only the native object that belongs to the current mode, once audio has created it.
         if(monitor != null) {
-            if(monitor.mode == Monitor.Modes.Server) {        
+            if(monitor.mode == Monitor.Modes.Server && opusEncoderHandle.IsAllocated) {        
                 DestroyOpusEncoder(opusEncoder);
                 opusEncoderHandle.Free();
-            } else if(monitor.mode == Monitor.Modes.Client) {
+            } else if(monitor.mode == Monitor.Modes.Client && opusDecoderHandle.IsAllocated) {
                 DestroyOpusDecoder(opusDecoder);
                 opusDecoderHandle.Free();
             }

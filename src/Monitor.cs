@@ -412,6 +412,8 @@ public class Monitor : MonoBehaviour
 	private void StopMonitor()
 	{
 		Destroy(gui.gameObject);
+		// An open dialog goes with the GUI.
+		dialogContainer = -1;
 		CancelInvoke("UpdateBatteryLamps");
 		videoManager.StopVideo();
 		audioManager.StopAudio();

@@ -121,10 +121,15 @@ public class Preferences : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Convert.ToInt32 returns 0 for null and throws FormatException on text that is not a number.
+	/// An empty field or text that is not a number keeps the old value and rewrites the field with
+	/// it.
 	/// </summary>
 	public void UpdateServerPort(string t) {
-		int shortPort = Convert.ToInt32(t);
+		int shortPort;
+		if(!int.TryParse(t, out shortPort)) {
+			gui.textInputs[textInputServerPort].UpdateTextInput(state.GetPreferenceServerPort().ToString());
+			return;
+		}
 		// The two ports may not match. A clash keeps the old value, rewrites the field with it and
 		// shows a warning.
 		if(shortPort != state.GetPreferenceBroadcastPort()) {
@@ -139,7 +144,11 @@ public class Preferences : MonoBehaviour {
 	/// This mirrors UpdateServerPort with the roles swapped.
 	/// </summary>
 	public void UpdateBroadcastPort(string t) {
-		int shortPort = Convert.ToInt32(t);
+		int shortPort;
+		if(!int.TryParse(t, out shortPort)) {
+			gui.textInputs[textInputBroadcastPort].UpdateTextInput(state.GetPreferenceBroadcastPort().ToString());
+			return;
+		}
 		if(shortPort != state.GetPreferenceServerPort()) {
 			state.SetPreferenceBroadcastPort(shortPort);
 		} else {

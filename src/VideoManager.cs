@@ -217,6 +217,10 @@ public class VideoManager : MonoBehaviour {
     }
     
     private void StartRecording(){
+        // A camera from an earlier start is stopped before it is replaced.
+        if(webCamTexture){
+            webCamTexture.Stop();
+        }
         // Meestal is de standaard 640x480, maar kan ook anders, in dat geval moet 
         // het hier geforceerd worden, om betere performance te garanderen
         webCamTexture = new WebCamTexture(WebCamTexture.devices[state.GetPreferenceCameraDevice()].name, WEB_CAM_WIDTH, WEB_CAM_HEIGHT, FPS);
@@ -230,6 +234,9 @@ public class VideoManager : MonoBehaviour {
         // The buffer must match the camera size, because GetPixels32 fills it in place.
         videoData = new Color32[webCamTexture.width*webCamTexture.height];
         frameTimer = Time.time;
+        // The buffer of an earlier start is freed first; on the first start the pointer is zero,
+        // which FreeHGlobal ignores.
+        System.Runtime.InteropServices.Marshal.FreeHGlobal(unmanagedPointer);
         unmanagedPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(35000);
         isIPhoneWebcamtextureInitialized = false;
         Debug.Log("WebCam recording STARTED " + webCamTexture.width + "/" + webCamTexture.height);
@@ -239,6 +246,8 @@ public class VideoManager : MonoBehaviour {
         if(videoPlaybackTexture != null){
             Destroy(videoPlaybackTexture);
         }
+        // Frames wait for the next dimension, which makes a new texture.
+        playbackMode = PlaybackModes.Stop;
     }
     
     private void StartPlayback(){

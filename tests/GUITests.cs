@@ -32,6 +32,11 @@ public class GUITests {
 		TouchScreenKeyboard.Type("250109");
 		Harness.Run(0.2f);
 		Assert.Equal(25010, PlayerPrefs.GetInt("ServerPort", 0));
+		// A cleared field keeps the port and shows it again.
+		Harness.Tap("] 25010");
+		TouchScreenKeyboard.Type("");
+		Harness.Run(0.2f);
+		Assert.Equal(25010, PlayerPrefs.GetInt("ServerPort", 0));
 		Harness.Tap("] 25010");
 		TouchScreenKeyboard.Type("" + state.GetPreferenceBroadcastPort());
 		Harness.Run(0.2f);

@@ -83,7 +83,7 @@ public class Net : MonoBehaviour
 		// StopClient.
 		deliberateStop = false;	// resets this flag for the start of a new client
 		lanBroadcastService.ipAddress = Network.player.ipAddress;
-		LANBroadcastService.delJoinServer joinServerDelegate    = new LANBroadcastService.delJoinServer(ServerIPFOund); 
+		LANBroadcastService.delJoinServer joinServerDelegate    = new LANBroadcastService.delJoinServer(ServerIPFound); 
 		LANBroadcastService.delStartServer startServerDelegate = new LANBroadcastService.delStartServer(ServerStart); 
 		lanBroadcastService.StartSearchBroadCasting(joinServerDelegate, startServerDelegate);
 		// This reports zero connections so the lamp shows a pending state while searching.
@@ -174,7 +174,7 @@ public class Net : MonoBehaviour
 		}
 	}
 	
-	public void ServerIPFOund(string ip)
+	public void ServerIPFound(string ip)
 	{
 		NetworkConnectionError error = Network.Connect(ip, state.GetPreferenceServerPort(), NET_PASSWORD);
 		if(error == NetworkConnectionError.NoError)
@@ -214,9 +214,9 @@ public class Net : MonoBehaviour
 	/// <summary>
 	/// This has no connection check; netSync must already exist.
 	/// </summary>
-	public void SendAudio(byte[] speexBytes)
+	public void SendAudio(byte[] opusBytes)
 	{
-		netSync.SendAudio(speexBytes);
+		netSync.SendAudio(opusBytes);
 	}
 	
 	public void SendVideo(byte[] pixels)

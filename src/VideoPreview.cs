@@ -82,31 +82,31 @@ public class VideoPreview : MonoBehaviour {
                 Debug.Log(turn);
                 // The sign of the larger drag axis, read against the touched quadrant, decides the
                 // turn direction, so a drag that follows the circle turns with the finger.
-                bool vertical = Mathf.Abs(turn.x)>Mathf.Abs(turn.y) ? true : false;
+                bool horizontal = Mathf.Abs(turn.x)>Mathf.Abs(turn.y);
                 switch(quadrant){
                     case Corners.UpLeft:
-                        if((vertical && turn.x>0) || (!vertical && turn.y>0)){
+                        if((horizontal && turn.x>0) || (!horizontal && turn.y>0)){
                             TurnCW(move);
                         }else{
                             TurnCCW(move);
                         }
                         break;
                     case Corners.UpRight:
-                        if((vertical && turn.x>0) || (!vertical && turn.y<0)){
+                        if((horizontal && turn.x>0) || (!horizontal && turn.y<0)){
                             TurnCW(move);
                         }else{
                             TurnCCW(move);
                         }
                         break;
                     case Corners.DownRight:
-                        if((vertical && turn.x<0) || (!vertical && turn.y<0)){
+                        if((horizontal && turn.x<0) || (!horizontal && turn.y<0)){
                             TurnCW(move);
                         }else{
                             TurnCCW(move);
                         }
                         break;
                     case Corners.DownLeft:
-                        if((vertical && turn.x<0) || (!vertical && turn.y>0)){
+                        if((horizontal && turn.x<0) || (!horizontal && turn.y>0)){
                             TurnCW(move);
                         }else{
                             TurnCCW(move);

@@ -12,8 +12,8 @@ public class Background : MonoBehaviour {
         backgroundMaterial = transform.Find("Up").renderer.material;
         // Backgrounds są tile'owane, żeby pokryć cały ekran, żeby nie było
         // prześwitujących pustych obszarów w backgroundzie
-        float x = Mathf.Ceil((float) Screen.width / (float)textures[0].width);
-        float y = Mathf.Ceil((float) Screen.height / (float)textures[0].height);
+        float x = Mathf.Ceil((float) Screen.width / textures[0].width);
+        float y = Mathf.Ceil((float) Screen.height / textures[0].height);
         backgroundMaterial.mainTextureScale = new Vector2(x, y);
 	}
 	

@@ -194,8 +194,7 @@ public class MyGUI : MonoBehaviour {
 		float lineHeight = textScale * TEXT_HEIGHT;
 		GameObject g = Stack("Dropdown", selected < options.Length ? options[selected] : "", container, hAlign, hOffset, Margins(margin, lineHeight + margin), textScale, 0, uv, out textMesh);
 		AddIcon(g, uvOpen, new Vector3(lineHeight, lineHeight, 1), Right(g) - margin - lineHeight / 2);
-		TextMesh shown = textMesh;
-		g.GetComponent<GUITouch>().touch = delegate { OpenDropdown(options, shown, select, open); };
+		g.GetComponent<GUITouch>().touch = delegate { OpenDropdown(options, textMesh, select, open); };
 	}
 
 	private void OpenDropdown(string[] options, TextMesh shown, DropdownDelegate select, DropdownOpenDelegate open) {

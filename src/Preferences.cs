@@ -56,36 +56,27 @@ public class Preferences : MonoBehaviour {
 		// Z of -5 and -6 below keep the headline and bottom line in front of the scrolling area.
 		int headlineContainer = gui.AddContainer(container, containerSize, new Vector3(containerCenter.x, containerCenter.y + containerSize.y / 2, -5), false);
 		gui.AddLabel(state.GetDialog(16), headlineContainer, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_HEADLINE);
-		int bottomLineContainer = gui.AddContainer(container, new Vector3(containerSize.x, 0.2f, containerSize.z), new Vector3(containerCenter.x, containerCenter.y - containerSize.y / 2 + 0.1f, -6), (TouchDelegate)null, MyGUI.GUIBackground.Quad, 0, Game.GUI_UV_BOTTOMLINE, true);
-		TouchDelegate tD = ToMenu;
-		gui.AddButton(bottomLineContainer, new Vector3(0.12f, 0.12f, 1), tD, MyGUI.GUIAlignment.Left, 0.025f, MyGUI.GUIAlignment.Bottom, 0.025f, Game.GUI_UV_HOME_BUTTON, 1);
-		TouchDelegate hD = ToHelp;
-		gui.AddButton(bottomLineContainer, new Vector3(0.12f, 0.12f, 1), hD, MyGUI.GUIAlignment.Center, 0, MyGUI.GUIAlignment.Bottom, 0.025f, Game.GUI_UV_HELP_BUTTON, 1);
+		int bottomLineContainer = gui.AddContainer(container, new Vector3(containerSize.x, 0.2f, containerSize.z), new Vector3(containerCenter.x, containerCenter.y - containerSize.y / 2 + 0.1f, -6), null, MyGUI.GUIBackground.Quad, 0, Game.GUI_UV_BOTTOMLINE, true);
+		gui.AddButton(bottomLineContainer, new Vector3(0.12f, 0.12f, 1), ToMenu, MyGUI.GUIAlignment.Left, 0.025f, MyGUI.GUIAlignment.Bottom, 0.025f, Game.GUI_UV_HOME_BUTTON, 1);
+		gui.AddButton(bottomLineContainer, new Vector3(0.12f, 0.12f, 1), ToHelp, MyGUI.GUIAlignment.Center, 0, MyGUI.GUIAlignment.Bottom, 0.025f, Game.GUI_UV_HELP_BUTTON, 1);
 		// The scrolling height is the full height minus the headline and bottom line, so the three
 		// areas do not overlap.
 		int scrollableContainer = gui.AddContainerScrollable(container, new Vector3(containerSize.x, containerSize.y - gui.containers[headlineContainer].GetSize().y - gui.containers[bottomLineContainer].GetSize().y, containerSize.z), new Vector2(containerCenter.x, containerCenter.y + containerSize.y / 2 - gui.containers[headlineContainer].GetSize().y), MyGUI.GUIBackground.QuadWithCollider, 1,  Game.GUI_UV_BLANK, 0, Game.GUI_UV_SCROLL_BLEND_TOP, 0, Game.GUI_UV_SCROLL_BLEND_BOTTOM);
 		gui.AddLabel(state.GetDialog(17), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		DropdownDelegate tD11 = SelectDropdown1;
-		gui.AddDropdown(microphoneDevices, GetDefaultMicrophoneDevice(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, tD11, OpenDropdown1, Game.GUI_UV_DROPDOWN_OPEN, 1);
+		gui.AddDropdown(microphoneDevices, GetDefaultMicrophoneDevice(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, SelectDropdown1, OpenDropdown1, Game.GUI_UV_DROPDOWN_OPEN, 1);
 		gui.AddLabel(state.GetDialog(18), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		DropdownDelegate tD12 = SelectDropdown2;
-		gui.AddDropdown(cameraDevices, GetDefaultCameraDevice(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, tD12, OpenDropdown2, Game.GUI_UV_DROPDOWN_OPEN, 1);
+		gui.AddDropdown(cameraDevices, GetDefaultCameraDevice(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, SelectDropdown2, OpenDropdown2, Game.GUI_UV_DROPDOWN_OPEN, 1);
 		gui.AddLabel(state.GetDialog(19), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		TextInputDelegate tD13 = UpdateServerPort;
 		// The text input index is kept so a rejected port can be written back into the field.
-		textInputServerPort = gui.AddTextInput(""+state.GetPreferenceServerPort(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, 1, Game.GUI_UV_TEXT_INPUT, 1, Game.GUI_UV_TEXT_INPUT_CURSOR, 1, Game.GUI_UV_TEXT_OPEN, 5, tD13);
+		textInputServerPort = gui.AddTextInput(""+state.GetPreferenceServerPort(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, 1, Game.GUI_UV_TEXT_INPUT, 1, Game.GUI_UV_TEXT_INPUT_CURSOR, 1, Game.GUI_UV_TEXT_OPEN, 5, UpdateServerPort);
 		gui.AddLabel(state.GetDialog(20), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		TextInputDelegate tD14 = UpdateBroadcastPort;
-		textInputBroadcastPort = gui.AddTextInput(""+state.GetPreferenceBroadcastPort(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, 1, Game.GUI_UV_TEXT_INPUT, 1, Game.GUI_UV_TEXT_INPUT_CURSOR, 1, Game.GUI_UV_TEXT_OPEN, 5, tD14);
+		textInputBroadcastPort = gui.AddTextInput(""+state.GetPreferenceBroadcastPort(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, 1, Game.GUI_UV_TEXT_INPUT, 1, Game.GUI_UV_TEXT_INPUT_CURSOR, 1, Game.GUI_UV_TEXT_OPEN, 5, UpdateBroadcastPort);
 		gui.AddLabel(state.GetDialog(21), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		DropdownDelegate tD15 = SelectDropdown3;
-		gui.AddDropdown(transmitTimes, GetDefaultTransmitTime(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, tD15, OpenDropdown3, Game.GUI_UV_DROPDOWN_OPEN, 1);
+		gui.AddDropdown(transmitTimes, GetDefaultTransmitTime(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, SelectDropdown3, OpenDropdown3, Game.GUI_UV_DROPDOWN_OPEN, 1);
 		gui.AddLabel(state.GetDialog(22), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		DropdownDelegate tD16 = SelectDropdown4;
-		gui.AddDropdown(imagesPerSecond, GetDefaultImagesPerSecond(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, tD16, OpenDropdown4, Game.GUI_UV_DROPDOWN_OPEN, 1);
+		gui.AddDropdown(imagesPerSecond, GetDefaultImagesPerSecond(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, SelectDropdown4, OpenDropdown4, Game.GUI_UV_DROPDOWN_OPEN, 1);
 		gui.AddLabel(state.GetDialog(43), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.3f, 0, Game.GUI_UV_LABEL);
-		DropdownDelegate tD17 = SelectDropdown5;
-		gui.AddDropdown(startStopSound, GetDefaultStartStopSound(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, tD17, OpenDropdown5, Game.GUI_UV_DROPDOWN_OPEN, 1);
+		gui.AddDropdown(startStopSound, GetDefaultStartStopSound(), scrollableContainer, MyGUI.GUIAlignment.Left, MyGUI.GUIBackground.Quad, 0, 0.0125f, 0.5f, 0, Game.GUI_UV_FIELD, SelectDropdown5, OpenDropdown5, Game.GUI_UV_DROPDOWN_OPEN, 1);
 	}
 
 	/// <summary>
@@ -270,8 +261,7 @@ public class Preferences : MonoBehaviour {
 		// The dialog sits 10 units in front of the main container. The dim behind it raises the
 		// input Z level so touches under the dialog are ignored, and touching the dim closes it.
 		dialogContainer = gui.AddContainer(container, gui.GetSize(), new Vector3(gui.GetCenter().x, gui.GetCenter().y, gui.containers[container].transform.position.z-10), true);	
-		TouchDelegate cD1 = CloseDialog;
-		int dim = gui.AddDim(dialogContainer, cD1);
+		int dim = gui.AddDim(dialogContainer, CloseDialog);
 		gui.SetGameInputZLevel(gui.dims[dim].transform.position.z);	
 		int headline = gui.AddContainer(dialogContainer, new Vector3(gui.GetSize().x * 0.95f, gui.GetSize().y*0.75f, 1), new Vector3(gui.GetCenter().x, gui.GetCenter().y + 0.45f, gui.containers[dialogContainer].GetCenter().z-2), false);
 		gui.AddLabel(state.GetDialog(0), headline, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 1, Game.GUI_UV_RADIO_BOX_HEADER);
@@ -285,8 +275,7 @@ public class Preferences : MonoBehaviour {
 	/// </summary>
 	public void ToWarningDialog(string message) {
 		dialogContainer = gui.AddContainer(container, gui.GetSize(), new Vector3(gui.GetCenter().x, gui.GetCenter().y, gui.containers[container].transform.position.z-10), true);	
-		TouchDelegate cD1 = CloseDialog;
-		int dim = gui.AddDim(dialogContainer, cD1);
+		int dim = gui.AddDim(dialogContainer, CloseDialog);
 		gui.SetGameInputZLevel(gui.dims[dim].transform.position.z);	
 		int warningDialog = gui.AddContainer(dialogContainer, new Vector3(gui.GetSize().x * 0.85f, gui.GetSize().y*0.75f, 1), new Vector3(gui.GetCenter().x, gui.GetCenter().y + 0.3f, gui.containers[dialogContainer].GetCenter().z-2), false);
 		gui.AddLabel(state.GetDialog(32), warningDialog, MyGUI.GUIAlignment.Center, MyGUI.GUIBackground.NinePatch, 0, 0.0125f, 0.25f, 1, Game.GUI_UV_RADIO_BOX_HEADER);

@@ -195,7 +195,7 @@ public class VideoPreview : MonoBehaviour {
             float zoomDistance = (newDistance - zoom2FingerDistance) / Screen.height;
             Vector3 newLocalScale = new Vector3(transform.localScale.x + zoomDistance, transform.localScale.y + zoomDistance, 1);
             // The screen width taken up is x when upright and y when turned sideways.
-            float maxX = (int)corner == 0 || corner == Corners.DownRight ? newLocalScale.x : newLocalScale.y;
+            float maxX = corner == Corners.UpLeft || corner == Corners.DownRight ? newLocalScale.x : newLocalScale.y;
             // The zoom is applied only between 70% of the base width and the camera aspect width.
             if(maxX < Camera.main.aspect && maxX > baseScale.x * 0.7){
                 transform.localScale = newLocalScale;
@@ -228,8 +228,7 @@ public class VideoPreview : MonoBehaviour {
     }
     public void SetPosition(){
         restPosition = new Vector3(upperLeftCorner.x, upperLeftCorner.y, transform.position.z);
-        float distance = (new Vector2(anchor.position.x, anchor.position.y) - new Vector2(restPosition.x, restPosition.y)).magnitude;
-        radius = distance;
+        radius = (new Vector2(anchor.position.x, anchor.position.y) - new Vector2(restPosition.x, restPosition.y)).magnitude;
         perimeter = 2*Mathf.PI*radius;
     }
     
@@ -242,7 +241,7 @@ public class VideoPreview : MonoBehaviour {
         ScaleDimension(width, height);
     }
     public void ScaleDimension(int width, int height){
-        aspectRatio = (float) height / (float) width;
+        aspectRatio = (float) height / width;
         // Height stays fixed and width follows the video: 320x240 gives width = height / 0.75.
         ScaleLocal(baseScale.y / aspectRatio, baseScale.y);
         // The fitted size becomes the new base for later resets and zoom limits.
